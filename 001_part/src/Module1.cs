@@ -3,7 +3,7 @@ internal partial class Module1 {
     /// U1 marshals the flag as one byte, matching a native C++ bool.
     /// </summary>
     internal static void SetDstReopening([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool bDSTReopening) {
-        euy = bDSTReopening;
+        euj = bDSTReopening;
     }
     /// <summary>
     /// buf must hold at least 260 characters, since 260 is passed as its capacity. That is the

@@ -874,7 +874,7 @@ namespace CivilDataShortcut
 			// resulting folder name differs from the project name, it is renamed to the name so
 			// the folder follows the project ID.
 			newProject.Folder = this.Folder.Replace(this.WorkingDirectory.Folder, newWorkingDirectory.Folder);
-			string foldername=newProject.Folder.Replace(newWorkingDirectory.Folder, "").Replace("\\", "");
+			string foldername=newProject.Folder.Replace(newWorkingDirectory.Folder, "").Trim('\\', '/');
 			if (foldername != newProject.Name)
 			{
 				newProject.Folder = newProject.Folder.Replace(foldername, newProject.Name);
