@@ -80,8 +80,9 @@ namespace Tests
 
             Assert.Equal(Dms.GetOdmaidByFilename(project.PackageFileName), project.ODMAID);
             Assert.Equal(site, Dms.GetOdmaidByReferenceId(project.ODMAID, 3));
-            Assert.Equal(new[] { road, site }, Dms.ProjectAssociations.Where(a => a[0] == project.ODMAID).Select(a => a[1]).OrderBy(i => i));
-            Assert.Equal(new[] { road, site }, Dms.Unlocked.OrderBy(i => i));
+            IEnumerable<string> drawings = new[] { road, site }.OrderBy(i => i);
+            Assert.Equal(drawings, Dms.ProjectAssociations.Where(a => a[0] == project.ODMAID).Select(a => a[1]).OrderBy(i => i));
+            Assert.Equal(drawings, Dms.Unlocked.OrderBy(i => i));
         }
 
         [Fact]
