@@ -106,23 +106,26 @@ namespace Tests
             };
         }
 
+        /// <summary>How many dialogs the last Answer call has seen.</summary>
         protected int Answered;
+        private static Timer answering;
 
-        /// <summary>Answers the next modal dialogs, in order, from a timer on this thread.</summary>
+        /// <summary>Answers the next modal dialogs, in order, from a timer on this thread; any further dialog is cancelled.</summary>
         protected void Answer(params Action<Form>[] answers)
         {
+            answering?.Dispose();
             Answered = 0;
             HashSet<Form> seen = new HashSet<Form>();
-            Timer timer = new Timer { Interval = 100 };
-            timer.Tick += (sender, e) =>
+            answering = new Timer { Interval = 100 };
+            answering.Tick += (sender, e) =>
             {
                 Form form = Application.OpenForms.Cast<Form>().ToList().FirstOrDefault(f => f.Modal && !seen.Contains(f));
                 if (form == null) return;
                 seen.Add(form);
-                if (Answered + 1 == answers.Length) timer.Stop();
-                answers[Answered++](form);
+                (Answered < answers.Length ? answers[Answered] : Cancel)(form);
+                Answered++;
             };
-            timer.Start();
+            answering.Start();
         }
     }
 }

@@ -50,7 +50,7 @@ namespace CivilDataShortcut
 			bool inDms = WDManager.LooksLikeDmsPath(Folder);
 			foreach (string folder in Directory.GetDirectories(Folder))
 			{
-				if (!File.Exists(Path.Combine(Path.Combine(folder, "_Shortcuts"), "ShortcutsHistory.xml"))) continue;
+				if (!File.Exists(Path.Combine(folder, "_Shortcuts", "ShortcutsHistory.xml"))) continue;
 				if (!inDms)
 				{
 					Add(DataShortcutProject.CreateLocalFromFolder(folder, this));
