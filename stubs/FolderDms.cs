@@ -28,7 +28,7 @@ namespace Stubs
         public FolderDms(string root)
         {
             this.root = Path.GetFullPath(root);
-            Directory.CreateDirectory(Path.Combine(this.root, "store"));
+            Directory.CreateDirectory(StorePath(""));
             Directory.CreateDirectory(WorkingFolder);
         }
 
@@ -39,7 +39,7 @@ namespace Stubs
 
         private string StorePath(string odmaid)
         {
-            return Path.Combine(Path.Combine(root, "store"), odmaid);
+            return Path.Combine(root, "store", odmaid);
         }
 
         public string ImportDocument(string fileName, bool keepLocked)
