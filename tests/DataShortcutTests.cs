@@ -48,6 +48,11 @@ namespace Tests
             Assert.Equal(3, eg.ModelId);
             Assert.Equal(6, project.GetDataShortcutByName("Road1").ModelId);
             Assert.Equal(Dms.GetOdmaidByFilename(package), project.ODMAID);
+
+            // An older, longer shortcut file left in a project folder that cannot be moved away
+            File.AppendAllText(eg.XmlFilename, new string(' ', 100) + "<Stale/>");
+            File.WriteAllText(Path.ChangeExtension(package, null) + DataShortcutProject.DirectoryRemaned_Prefix, "");
+            Assert.Equal(eg.Filename, DataShortcutProject.OpenByDMSPRJ(package).GetDataShortcutByName("EG").Filename);
         }
 
         [Fact]
@@ -92,6 +97,15 @@ namespace Tests
             DataShortcutProject project = ImportedProject();
             Assert.EndsWith("/Documents/site_1.dwg", project.GetDataShortcutByName("EG").Filename);
             Assert.Contains("Documents/site_1_a.mms", Dms.Documents.Values);
+
+            // Again from a folder whose name holds the drawing's base name
+            string site = Path.Combine(Folder("site"), "site.dwg");
+            File.Copy(Drawing("site.dwg"), site);
+            File.Copy(Drawing("site_a.mms"), Path.Combine(Temp, "site", "site_a.mms"));
+            WriteProject(Folder("local2"), (DataShortcutType.Surfaces, "EG", site, 3));
+            Answer(Yes);
+            new WorkingDirectory(Folder("local2")).Projects["Site-1"].ImportProject(Opened(new WorkingDirectory(Folder("dms", "work", "Other"))));
+            Assert.Contains("Documents/site_2_a.mms", Dms.Documents.Values);
         }
 
         [Fact]

@@ -252,21 +252,23 @@ namespace CivilDataShortcut
         #region internal functions
         internal Boolean ExportRelatedDocument()
         {
-            SaveFileDialog SFD = new SaveFileDialog();
-            SFD.FileName = this.Filename;
-            if (SFD.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+            using (SaveFileDialog SFD = new SaveFileDialog())
             {
+                SFD.FileName = this.Filename;
+                if (SFD.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                {
+                    return false;
+                }
+
+                if (WDManager.Dms.CopyOutDocument(this.ReferenceODMAID, SFD.FileName))
+                {
+                    // After a successful export, Filename points at the exported copy on disk instead
+                    // of the original name.
+                    this.Filename = SFD.FileName;
+                    return true;
+                }
                 return false;
             }
-
-            if (WDManager.Dms.CopyOutDocument(this.ReferenceODMAID, SFD.FileName))
-            {
-                // After a successful export, Filename points at the exported copy on disk instead
-                // of the original name.
-                this.Filename = SFD.FileName;
-                return true;
-            }
-            return false;
         }
         #endregion
 

@@ -248,7 +248,7 @@ namespace CivilDataShortcut
 			catch { }
 			// Each package part is written under Folder using its part URI, so a part
 			// "/_Shortcuts/Surfaces/A.xml" lands at Folder + "/_Shortcuts/Surfaces/A.xml".
-			// File.OpenWrite does not truncate, so a leftover longer file would keep its tail.
+			// File.Create truncates a leftover file, so none keeps an older, longer tail.
 			using (System.IO.Packaging.Package zip = System.IO.Packaging.Package.Open(this.PackageFileName, FileMode.Open, FileAccess.Read))
 			{
 				foreach (System.IO.Packaging.PackagePart part in zip.GetParts())
@@ -257,7 +257,7 @@ namespace CivilDataShortcut
 					Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
 					using (Stream source = part.GetStream(FileMode.Open, FileAccess.Read))
 					{
-						using (Stream destination = File.OpenWrite(path))
+						using (Stream destination = File.Create(path))
 						{
 							byte[] buffer = new byte[BUFFER_SIZE];
 							int read;
@@ -552,11 +552,11 @@ namespace CivilDataShortcut
 			WDManager.WriteLog("DataShortcutProject.GetDataShortcutByFileName:" + (PackageFileName != null ? PackageFileName : "null") + " :" + sFileName);
 			// Files are matched by their last folder plus file name, ignoring case, so the same
 			// document in a different copy-out root still matches.
-			string filefolder = GetFileNameWithDMSFolder(sFileName);
 			if (String.IsNullOrEmpty(sFileName))
 			{
 				return null;
 			}
+			string filefolder = GetFileNameWithDMSFolder(sFileName);
 			foreach (DataShortcut ds in DataShortcuts.Values)
 			{
 				if (GetFileNameWithDMSFolder(ds.Filename).Equals(filefolder, StringComparison.CurrentCultureIgnoreCase))
@@ -718,13 +718,14 @@ namespace CivilDataShortcut
 							// pair with the drawing.
 							if (baseName != newDSBaseName)
 							{
-								int grsBaseNameIndex = grsFile.IndexOf(baseName,StringComparison.CurrentCultureIgnoreCase);
+								string grsFileName = Path.GetFileName(grsFile);
+								int grsBaseNameIndex = grsFileName.IndexOf(baseName,StringComparison.CurrentCultureIgnoreCase);
 								if (grsBaseNameIndex == -1)
 								{
 									WDManager.WriteError("Could not identify GRS/MMS reference.");
 									continue;
 								}
-								string tmpFile = Path.GetTempPath() + newDSBaseName + grsFile.Substring(grsBaseNameIndex + baseName.Length);
+								string tmpFile = Path.GetTempPath() + newDSBaseName + grsFileName.Substring(grsBaseNameIndex + baseName.Length);
 								File.Copy(grsFile, tmpFile, true);
 								importFrom = tmpFile;
 							}
@@ -741,7 +742,11 @@ namespace CivilDataShortcut
 						location = WDManager.Dms.GetDmsLocationByFolderPath(ds.Filename, out baseName);
 					}
 				}
-				if (!newProject.ImportedDocumentsMap.ContainsKey(ds.Filename))
+				else
+				{
+					nonFoundFiles.Add(ds.Filename);
+				}
+				if (ds.ReferenceODMAID != "" && !newProject.ImportedDocumentsMap.ContainsKey(ds.Filename))
 				{
 					newProject.ImportedDocumentsMap.Add(ds.Filename, ds.ReferenceODMAID);
 				}
@@ -877,7 +882,7 @@ namespace CivilDataShortcut
 			string foldername=newProject.Folder.Replace(newWorkingDirectory.Folder, "").Trim('\\', '/');
 			if (foldername != newProject.Name)
 			{
-				newProject.Folder = newProject.Folder.Replace(foldername, newProject.Name);
+				newProject.Folder = Path.Combine(newWorkingDirectory.Folder, newProject.Name);
 			}
 			foreach (DataShortcut ds in this.DataShortcuts.Values)
 			{
