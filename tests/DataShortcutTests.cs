@@ -99,9 +99,9 @@ namespace Tests
             Assert.Contains("Documents/site_1_a.mms", Dms.Documents.Values);
 
             // Again from a folder whose name holds the drawing's base name
-            string site = Path.Combine(Folder("site"), "site.dwg");
+            string folder = Folder("site"), site = Path.Combine(folder, "site.dwg");
             File.Copy(Drawing("site.dwg"), site);
-            File.Copy(Drawing("site_a.mms"), Path.Combine(Temp, "site", "site_a.mms"));
+            File.Copy(Drawing("site_a.mms"), Path.Combine(folder, "site_a.mms"));
             WriteProject(Folder("local2"), (DataShortcutType.Surfaces, "EG", site, 3));
             Answer(Yes);
             new WorkingDirectory(Folder("local2")).Projects["Site-1"].ImportProject(Opened(new WorkingDirectory(Folder("dms", "work", "Other"))));

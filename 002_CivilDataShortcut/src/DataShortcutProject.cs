@@ -745,8 +745,9 @@ namespace CivilDataShortcut
 				else
 				{
 					nonFoundFiles.Add(ds.Filename);
+					continue;
 				}
-				if (ds.ReferenceODMAID != "" && !newProject.ImportedDocumentsMap.ContainsKey(ds.Filename))
+				if (!newProject.ImportedDocumentsMap.ContainsKey(ds.Filename))
 				{
 					newProject.ImportedDocumentsMap.Add(ds.Filename, ds.ReferenceODMAID);
 				}
