@@ -16,7 +16,7 @@ internal partial class Module1 {
     /// Zeroing afterwards makes a repeated call a no-op.
     /// </summary>
     internal static unsafe void FreeOdmaArray(pz* h) {
-        ulong p = (ulong)(*(long*)h);
+        ulong p = *(ulong*)h;
         if (p != 0ul) {
             odmaClient_FreeArray(p);
         }
@@ -27,7 +27,7 @@ internal partial class Module1 {
     /// reads zero if the callee writes nothing.
     /// </summary>
     internal static unsafe char** GetOdmaArrayOutPointer(pz* h) {
-        ulong p = (ulong)(*(long*)h);
+        ulong p = *(ulong*)h;
         if (p != 0ul) {
             odmaClient_FreeArray(p);
         }

@@ -54,11 +54,9 @@ internal partial class Module1 {
     }
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool IsUnderlayFormRecognized(HWND__* hwnd) {
-        System.IntPtr h = new System.IntPtr(hwnd);
-        return ODMAManagedArx.UnderlayFormProcessor.Instance.IsFormRecognized(h);
+        return ODMAManagedArx.UnderlayFormProcessor.Instance.IsFormRecognized(new System.IntPtr(hwnd));
     }
     internal static unsafe void ProcessUnderlayForm(HWND__* hwnd) {
-        System.IntPtr h = new System.IntPtr(hwnd);
-        ODMAManagedArx.UnderlayFormProcessor.Instance.ProcessForm(h);
+        ODMAManagedArx.UnderlayFormProcessor.Instance.ProcessForm(new System.IntPtr(hwnd));
     }
 }
