@@ -213,14 +213,12 @@ namespace CivilDataShortcut
 			this.Pack();
 		}
 
-		private string EncodeURL(string relativeUrl)
+		private string DecodeURL(string relativeUrl)
 		{ 
 			// Part URIs are turned back into path text by prefixing a dummy host and letting Uri
 			// normalise them, then stripping the host again. The result keeps the leading slash,
 			// so it is appended directly to Folder.
-			Uri testUri = new Uri(dummyHttpPrefix + relativeUrl);
-			string result=testUri.ToString().Replace(dummyHttpPrefix, "");
-			return result;
+			return new Uri(dummyHttpPrefix + relativeUrl).ToString().Replace(dummyHttpPrefix, "");
 		}
 
 		private void Unpack()
@@ -253,7 +251,7 @@ namespace CivilDataShortcut
 			{
 				foreach (System.IO.Packaging.PackagePart part in zip.GetParts())
 				{
-					string path = this.Folder + EncodeURL(part.Uri.ToString());
+					string path = this.Folder + DecodeURL(part.Uri.ToString());
 					Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
 					using (Stream source = part.GetStream(FileMode.Open, FileAccess.Read))
 					{
@@ -352,12 +350,12 @@ namespace CivilDataShortcut
 			{
 				if (ds.ModelId == 0)
 				{
-					string filenameds;
+					string oldFileName;
 					foreach (DataShortcut oldDs in oldDatashortcuts.Values)
 					{
 						if (oldDs.Name != ds.Name) continue;
-						filenameds = Path.GetFileName(oldDs.Filename.Replace(DataShortcutProject.Deleted_Prefix,""));
-						if (filenameds.ToLower() == Path.GetFileName(ds.Filename).ToLower())
+						oldFileName = Path.GetFileName(oldDs.Filename.Replace(DataShortcutProject.Deleted_Prefix,""));
+						if (oldFileName.ToLower() == Path.GetFileName(ds.Filename).ToLower())
 						{
 							ds.ModelId = oldDs.ModelId;
 							if (ds.ModelId > this.LastModelId)
@@ -394,9 +392,7 @@ namespace CivilDataShortcut
 			if (File.Exists(this.PackageFileName)) File.Delete(this.PackageFileName);
 			using (System.IO.Packaging.Package zip = System.IO.Packaging.Package.Open(this.PackageFileName, FileMode.OpenOrCreate))
 			{
-				string shortcutsFolder = Path.Combine(this.Folder, "_Shortcuts");
-            	string shortcutsHistoryPath = Path.Combine(shortcutsFolder, "ShortcutsHistory.xml");
-				AddFileToZip(zip, "_Shortcuts", shortcutsHistoryPath);
+				AddFileToZip(zip, "_Shortcuts", this.ProjectInformationPath);
 				foreach (DataShortcut d in this.DataShortcuts.Values)
 				{
 					AddFileToZip(zip,
@@ -435,11 +431,9 @@ namespace CivilDataShortcut
 			long bufferSize = (inputStream.Length < DataShortcutProject.BUFFER_SIZE ? inputStream.Length : DataShortcutProject.BUFFER_SIZE);
 			byte[] buffer = new byte[bufferSize];
 			int bytesRead = 0;
-			long bytesWritten = 0;
 			while ((bytesRead = inputStream.Read(buffer, 0, buffer.Length)) != 0)
 			{
 				outputStream.Write(buffer, 0, bytesRead);
-				bytesWritten += bufferSize;
 			}
 		}
 
@@ -641,8 +635,7 @@ namespace CivilDataShortcut
 			ofd.Filter = LocalizedStrings.DWGFilter;
 			ofd.FileName = filename;
 			ofd.CheckFileExists = true;
-			DialogResult res=ofd.ShowDialog();
-			if (res == DialogResult.OK)
+			if (ofd.ShowDialog() == DialogResult.OK)
 			{
 				if (!sSearchPathes.Contains(Path.GetDirectoryName(ofd.FileName)))
 				{
@@ -983,11 +976,11 @@ namespace CivilDataShortcut
 			// drawings are re-pathed, so they point at the current copied-out location.
 			foreach (DataShortcut ds in this.DataShortcuts.Values)
 			{
-				string TestPath = ds.ParentAlignmentPath;
-				if (!String.IsNullOrEmpty(TestPath))
+				string parPath = ds.ParentAlignmentPath;
+				if (!String.IsNullOrEmpty(parPath))
 				{
-					string nameKey = GetFileNameWithDMSFolder(TestPath).ToLower();
-					if (pathsByName.ContainsKey(nameKey) && TestPath != pathsByName[nameKey])
+					string nameKey = GetFileNameWithDMSFolder(parPath).ToLower();
+					if (pathsByName.ContainsKey(nameKey) && parPath != pathsByName[nameKey])
 					{
 						ds.ParentAlignmentPath = pathsByName[nameKey];
 						needToSave = true;
